@@ -157,7 +157,7 @@ namespace TelsaLin.Forms
         {
             try
             {
-                string sBase = Path.GetFullPath(string.IsNullOrEmpty(ConfigHelper.UpdatePath) ? "." : ConfigHelper.UpdatePath).TrimEnd('\\') + @"\";
+                string sBase = Path.GetFullPath(string.IsNullOrEmpty(ConfigHelper.UpdatePath) ? "." : ConfigHelper.UpdatePath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string sFull = Path.GetFullPath(sFilePath);
                 return sFull.StartsWith(sBase, StringComparison.OrdinalIgnoreCase);
             }

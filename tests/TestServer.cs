@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelsaLin.Tests
+{
+    /// <summary>
+    /// 测试用的静态HTTP服务器，在127.0.0.1上提供一个目录中的文件
+    /// </summary>
+    public sealed class TestServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+
+        public string Root { get; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        public string Url { get; } = "http://127.0.0.1:" + FreePort() + "/";
+
+        public TestServer()
+        {
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public static int FreePort()
+        {
+            TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
+            tcp.Start();
+            int iPort = ((IPEndPoint)tcp.LocalEndpoint).Port;
+            tcp.Stop();
+            return iPort;
+        }
+
+        private void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = listener.GetContext(); }
+                catch (Exception) { return; }
+                string sPath = Path.Combine(Root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/')));
+                if (File.Exists(sPath))
+                {
+                    byte[] btFile = File.ReadAllBytes(sPath);
+                    context.Response.ContentLength64 = btFile.Length;
+                    context.Response.OutputStream.Write(btFile, 0, btFile.Length);
+                }
+                else
+                {
+                    context.Response.StatusCode = 404;
+                }
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+            Directory.Delete(Root, true);
+        }
+    }
+
+    /// <summary>
+    /// 测试程序目录（Application.StartupPath）下的文件
+    /// </summary>
+    public static class StartupFolder
+    {
+        public static string Combine(params string[] sParts)
+        {
+            string sPath = Application.StartupPath;
+            foreach (string sPart in sParts)
+            {
+                sPath = Path.Combine(sPath, sPart);
+            }
+            return sPath;
+        }
+
+        public static void Clean(params string[] sFiles)
+        {
+            foreach (string sName in new[] { "Update", "Logs" })
+            {
+                if (Directory.Exists(Combine(sName)))
+                {
+                    Directory.Delete(Combine(sName), true);
+                }
+            }
+            foreach (string sName in sFiles)
+            {
+                File.Delete(Combine(sName));
+            }
+            File.Delete(Combine("EvUpdate.do"));
+            File.Delete(Combine("UpdateList.xml"));
+        }
+
+        public static void WaitUntil(Func<bool> isDone)
+        {
+            DateTime dtEnd = DateTime.Now.AddSeconds(30);
+            while (!isDone() && DateTime.Now < dtEnd)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Application.DoEvents();
+        }
+    }
+}
