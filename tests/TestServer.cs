@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -80,21 +81,19 @@ namespace TelsaLin.Tests
             return sPath;
         }
 
-        public static void Clean(params string[] sFiles)
+        public static void Clean(params string[] sNames)
         {
-            foreach (string sName in new[] { "Update", "Logs" })
+            foreach (string sName in sNames.Concat(new[] { "Update", "Logs", "EvUpdate.do", "UpdateList.xml" }))
             {
                 if (Directory.Exists(Combine(sName)))
                 {
                     Directory.Delete(Combine(sName), true);
                 }
+                else
+                {
+                    File.Delete(Combine(sName));
+                }
             }
-            foreach (string sName in sFiles)
-            {
-                File.Delete(Combine(sName));
-            }
-            File.Delete(Combine("EvUpdate.do"));
-            File.Delete(Combine("UpdateList.xml"));
         }
 
         public static void WaitUntil(Func<bool> isDone)

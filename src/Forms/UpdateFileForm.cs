@@ -278,6 +278,7 @@ namespace TelsaLin.Forms
             this.Name = "UpdateFileForm";
             this.Text = "速达扩展套件自动升级程序";
             this.Load += new System.EventHandler(this.FrmUpdate_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FrmSetup_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.txtPicture)).EndInit();
             this.panelFill.ResumeLayout(false);
             this.panelFill.PerformLayout();
