@@ -1,6 +1,9 @@
+using System;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using TelsaLin.Forms;
 using TelsaLin.Utils;
 using Xunit;
@@ -9,23 +12,24 @@ namespace TelsaLin.Tests
 {
     public class DownFileFormTests
     {
-        private static void WriteList(string sPath, string sUrl, string sFiles)
-        {
-            File.WriteAllText(sPath, "<AutoUpdater><Url>" + sUrl + "</Url><Files>" + sFiles + "</Files></AutoUpdater>");
-        }
-
         /// <summary>
         /// 像程序一样打开下载窗口，等待后台下载结束
         /// </summary>
         private static void RunDownload(TestServer server, string sLocalFiles, string sSvrFiles)
         {
-            WriteList(StartupFolder.Combine("UpdateList.xml"), server.Url, sLocalFiles);
-            WriteList(Path.Combine(server.Root, "UpdateList.xml"), server.Url, sSvrFiles);
+            TestServer.WriteList(StartupFolder.Combine("UpdateList.xml"), server.Url, sLocalFiles);
+            TestServer.WriteList(Path.Combine(server.Root, "UpdateList.xml"), server.Url, sSvrFiles);
             using (DownFileForm form = new DownFileForm())
             {
                 form.Show();
                 FieldInfo fiWorker = typeof(DownFileForm).GetField("requestGetWorker", BindingFlags.NonPublic | BindingFlags.Instance);
-                StartupFolder.WaitUntil(() => fiWorker.GetValue(form) is BackgroundWorker worker && !worker.IsBusy);
+                DateTime dtEnd = DateTime.Now.AddSeconds(30);
+                while (!(fiWorker.GetValue(form) is BackgroundWorker worker && !worker.IsBusy) && DateTime.Now < dtEnd)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                Application.DoEvents();
                 form.Close();
             }
         }

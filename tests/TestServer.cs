@@ -37,6 +37,14 @@ namespace TelsaLin.Tests
             return iPort;
         }
 
+        /// <summary>
+        /// 写一个UpdateList.xml（Url和Files）
+        /// </summary>
+        public static void WriteList(string sPath, string sUrl, string sFiles)
+        {
+            File.WriteAllText(sPath, "<AutoUpdater><Url>" + sUrl + "</Url><Files>" + sFiles + "</Files></AutoUpdater>");
+        }
+
         private void Serve()
         {
             while (listener.IsListening)
@@ -73,12 +81,7 @@ namespace TelsaLin.Tests
     {
         public static string Combine(params string[] sParts)
         {
-            string sPath = Application.StartupPath;
-            foreach (string sPart in sParts)
-            {
-                sPath = Path.Combine(sPath, sPart);
-            }
-            return sPath;
+            return Path.Combine(new[] { Application.StartupPath }.Concat(sParts).ToArray());
         }
 
         public static void Clean(params string[] sNames)
@@ -94,17 +97,6 @@ namespace TelsaLin.Tests
                     File.Delete(Combine(sName));
                 }
             }
-        }
-
-        public static void WaitUntil(Func<bool> isDone)
-        {
-            DateTime dtEnd = DateTime.Now.AddSeconds(30);
-            while (!isDone() && DateTime.Now < dtEnd)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            Application.DoEvents();
         }
     }
 }
