@@ -16,14 +16,16 @@ namespace TelsaLin.Tests
             {
                 string sLocal = Path.Combine(sDir, "local.xml");
                 string sSvr = Path.Combine(sDir, "svr.xml");
-                TestServer.WriteList(sLocal, "", "<File Name=\"same.txt\" Ver=\"1.0\" /><File Name=\"old.txt\" Ver=\"1.0\" />");
+                TestServer.WriteList(sLocal, "", "<File Name=\"same.txt\" Ver=\"1.0\" /><File Name=\"old.txt\" Ver=\"1.0\" />" +
+                    "<File Name=\"nine.txt\" Ver=\"1.9\" /><File Name=\"ten.txt\" Ver=\"1.10\" />");
                 TestServer.WriteList(sSvr, "", "<File Name=\"same.txt\" Ver=\"1.0\" Location=\"\" />" +
                     "<File Name=\"old.txt\" Ver=\"1.1\" Location=\"\" />" +
-                    "<File Name=\"new.txt\" Ver=\"0.1\" Location=\"sub\" />");
+                    "<File Name=\"new.txt\" Ver=\"0.1\" Location=\"sub\" />" +
+                    "<File Name=\"nine.txt\" Ver=\"1.10\" Location=\"\" /><File Name=\"ten.txt\" Ver=\"1.9\" Location=\"\" />");
 
                 List<UpdateFileItem> items = new AppUpdater().CheckForUpdate(sSvr, sLocal);
 
-                Assert.Equal(new[] { "old.txt|1.1|", "new.txt|0.1|sub" },
+                Assert.Equal(new[] { "old.txt|1.1|", "new.txt|0.1|sub", "nine.txt|1.10|" },
                     items.Select(i => i.Name + "|" + i.Version + "|" + i.LocationName));
                 Assert.Null(new AppUpdater().CheckForUpdate(Path.Combine(sDir, "none.xml"), sLocal));
                 Assert.Null(new AppUpdater().CheckForUpdate(sSvr, Path.Combine(sDir, "none.xml")));

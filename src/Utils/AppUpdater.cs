@@ -100,7 +100,11 @@ namespace TelsaLin.Utils
                 }
                 else
                 {
-                    if (sVersion.CompareTo(arrayNameList[j + 1].ToString()) > 0)
+                    // 版本号按数字逐段比较（1.10比1.9新），无法解析时按文本比较
+                    Version svrVersion, localVersion;
+                    bool bNewer = (Version.TryParse(sVersion, out svrVersion) && Version.TryParse(arrayNameList[j + 1].ToString(), out localVersion))
+                        ? svrVersion > localVersion : sVersion.CompareTo(arrayNameList[j + 1].ToString()) > 0;
+                    if (bNewer)
                     {
                         updateItem = new UpdateFileItem() { Name = sName, Version = sVersion, LocationName = sLocation };
                         updateItems.Add(updateItem);
@@ -140,12 +144,14 @@ namespace TelsaLin.Utils
                 WebResponse weResponse = weRequestFileSize.GetResponse();
                 if (weResponse.ContentLength > 0)
                 {
+                    weResponse.Close();
                     WebClient wcDownload = new WebClient();
                     wcDownload.DownloadFile(UpdaterUrl, sSavePath);
                     return true;
                 }
                 else
                 {
+                    weResponse.Close();
                     return false;
                 }
             }
