@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -13,9 +14,9 @@ namespace TelsaLin.Tests
     public class DownFileFormTests
     {
         /// <summary>
-        /// 像程序一样打开下载窗口，等待后台下载结束
+        /// 像程序一样打开下载窗口，等待后台下载结束，返回状态栏的文字
         /// </summary>
-        private static void RunDownload(TestServer server, string sLocalFiles, string sSvrFiles)
+        private static string RunDownload(TestServer server, string sLocalFiles, string sSvrFiles)
         {
             TestServer.WriteList(StartupFolder.Combine("UpdateList.xml"), server.Url, sLocalFiles);
             TestServer.WriteList(Path.Combine(server.Root, "UpdateList.xml"), server.Url, sSvrFiles);
@@ -30,7 +31,9 @@ namespace TelsaLin.Tests
                     Thread.Sleep(20);
                 }
                 Application.DoEvents();
+                string sState = form.Controls.Find("lblState", true)[0].Text;
                 form.Close();
+                return sState;
             }
         }
 
@@ -64,7 +67,7 @@ namespace TelsaLin.Tests
         }
 
         [Fact]
-        public void RefusesLocationOutsideUpdateFolder()
+        public void StopsWhenAFileCannotBeSavedInUpdateFolder()
         {
             string sOutside = Path.Combine(Directory.GetParent(StartupFolder.Combine()).FullName, "climb.txt");
             using (TestServer server = new TestServer())
@@ -77,10 +80,45 @@ namespace TelsaLin.Tests
 
                     Assert.False(File.Exists(sOutside));
                     Assert.False(File.Exists(StartupFolder.Combine("EvUpdate.do")));
+
+                    // 目录名已被一个文件占用
+                    Assert.Contains("更新中止", RunDownload(server, "",
+                        "<File Name=\"climb.txt\" Ver=\"1.0\" Location=\"\" /><File Name=\"climb.txt\" Ver=\"1.0\" Location=\"climb.txt\" />"));
+
+                    Assert.False(File.Exists(StartupFolder.Combine("EvUpdate.do")));
                 }
                 finally
                 {
                     File.Delete(sOutside);
+                    StartupFolder.Clean();
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData(true, 1, true)]
+        [InlineData(false, 1, false)]
+        [InlineData(true, 2, false)]
+        public void ResumesBrokenDownloadOnlyWhenResumeCompletes(bool bRanges, int iBreaks, bool bDone)
+        {
+            using (TestServer server = new TestServer() { Ranges = bRanges })
+            {
+                try
+                {
+                    byte[] btFile = Enumerable.Range(0, 100000).Select(i => (byte)i).ToArray();
+                    File.WriteAllBytes(Path.Combine(server.Root, "big.bin"), btFile);
+                    server.Breaks.AddRange(Enumerable.Repeat("big.bin", iBreaks));
+
+                    RunDownload(server, "", "<File Name=\"big.bin\" Ver=\"1.0\" Location=\"\" />");
+
+                    Assert.Equal(bDone, File.Exists(StartupFolder.Combine("EvUpdate.do")));
+                    if (bDone)
+                    {
+                        Assert.Equal(btFile, File.ReadAllBytes(StartupFolder.Combine("Update", "big.bin")));
+                    }
+                }
+                finally
+                {
                     StartupFolder.Clean();
                 }
             }

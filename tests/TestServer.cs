@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -20,6 +21,14 @@ namespace TelsaLin.Tests
 
         public string Root { get; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         public string Url { get; } = "http://127.0.0.1:" + FreePort() + "/";
+        /// <summary>
+        /// 是否支持断点续传（Range请求）
+        /// </summary>
+        public bool Ranges { get; set; }
+        /// <summary>
+        /// 每列出一次，该文件就有一次只发送一半就断开连接
+        /// </summary>
+        public List<string> Breaks { get; } = new List<string>();
 
         public TestServer()
         {
@@ -56,8 +65,17 @@ namespace TelsaLin.Tests
                 if (File.Exists(sPath))
                 {
                     byte[] btFile = File.ReadAllBytes(sPath);
-                    context.Response.ContentLength64 = btFile.Length;
-                    context.Response.OutputStream.Write(btFile, 0, btFile.Length);
+                    string sRange = context.Request.Headers["Range"];
+                    int iStart = (Ranges && sRange != null) ? int.Parse(sRange.Substring(6).TrimEnd('-')) : 0;
+                    context.Response.StatusCode = iStart > 0 ? 206 : 200;
+                    context.Response.ContentLength64 = btFile.Length - iStart;
+                    if (Breaks.Remove(Path.GetFileName(sPath)))
+                    {
+                        context.Response.OutputStream.Write(btFile, iStart, (btFile.Length - iStart) / 2);
+                        context.Response.Abort();
+                        continue;
+                    }
+                    context.Response.OutputStream.Write(btFile, iStart, btFile.Length - iStart);
                 }
                 else
                 {

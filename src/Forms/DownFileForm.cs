@@ -220,9 +220,13 @@ namespace TelsaLin.Forms
                 {
                     HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(sUrl);   // 打开网络连接
                     httpReq.AddRange((int)startPosition);                               // 设置请求开始的位置，也就是实现断点续传的功能，关键
-                    long totalDownloadedByte = httpReq.GetResponse().ContentLength;
+                    long totalDownloadedByte = startPosition + httpReq.GetResponse().ContentLength;
                     using (Stream stream = httpReq.GetResponse().GetResponseStream())     // 打开网络响应
                     {
+                        if (((HttpWebResponse)httpReq.GetResponse()).StatusCode != HttpStatusCode.PartialContent)
+                        {
+                            throw new WebException("服务器不支持断点续传");   // 返回整个文件，不能接在已下载部分之后
+                        }
                         byte[] btArray = new byte[10240];  // 每读取一块数据更新一次进度条
                         int contentSize = 0;                // 获取数据长度
                         while ((contentSize = stream.Read(btArray, 0, btArray.Length)) > 0)
@@ -231,6 +235,10 @@ namespace TelsaLin.Forms
                             fs.Write(btArray, 0, contentSize);  // 写文件操作
 
                             bgWorker.ReportProgress(iIndex, startPosition); // 更新进度条数据
+                        }
+                        if (startPosition < totalDownloadedByte)
+                        {
+                            throw new IOException("连接已断开，文件未下载完整");
                         }
                         stream.Close();
                     }
@@ -277,8 +285,8 @@ namespace TelsaLin.Forms
                 }
                 else
                 {
-                    sLocationName.TrimStart('\\');
-                    sLocationName.TrimEnd('\\');
+                    sLocationName = sLocationName.TrimStart('\\');
+                    sLocationName = sLocationName.TrimEnd('\\');
                     sFilePath = string.Format(@"{0}\{1}\{2}", ConfigHelper.UpdatePath, sLocationName, lstUpdateItems[i].Name);
                 }
 
@@ -317,6 +325,10 @@ namespace TelsaLin.Forms
 
                                 requestGetWorker.ReportProgress(i, startPosition); // 更新进度条数据
                             }
+                            if (startPosition < lstUpdateItems[i].Size)
+                            {
+                                throw new IOException("连接已断开，文件未下载完整");
+                            }
 
                             fs.Close();
                         }
@@ -324,7 +336,7 @@ namespace TelsaLin.Forms
                     }
                     requestGetWorker.ReportProgress(i, long.MaxValue);
                 }
-                catch (SocketException se)
+                catch (Exception se) when (se is SocketException || se is IOException || se is WebException)
                 {
                     if (startPosition <= 0)
                     {
@@ -340,6 +352,12 @@ namespace TelsaLin.Forms
                         if (DownloadFile(requestGetWorker, sFilePath, sUpdateUrl, i))
                         {
                             requestGetWorker.ReportProgress(i, long.MaxValue);
+                        }
+                        else
+                        {
+                            requestGetWorker.ReportProgress(i, -1L);
+                            e.Result = false;
+                            return;
                         }
                     }
                 }
@@ -364,7 +382,7 @@ namespace TelsaLin.Forms
             if (!this.IsDisposed)
             {
                 UpdateFileItem updateItem = lstUpdateItems[e.ProgressPercentage];
-                if (updateItem.Size > 0)
+                if (updateItem.Size > 0 || (long)e.UserState < 0)
                 {
                     long startPosition = (long)e.UserState;
                     if (startPosition < 0)
@@ -417,7 +435,12 @@ namespace TelsaLin.Forms
         private void requestGetWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             bFinish = true;
-            if ((bool)e.Result)
+            if (e.Error != null)
+            {
+                lblState.Text = string.Format("下载升级组件出错，更新中止！原因：{0}", e.Error.Message);
+                niApp.ShowBalloonTip(60000, ConfigHelper.UpdateAppName, "升级失败，下载文件出错", ToolTipIcon.Error);
+            }
+            else if ((bool)e.Result)
             {
                 this.pbDownFile.Value = 100;
                 lblState.Text = "所有组件已下载完毕，点击“安装”按钮开始安装！";
