@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using TelsaLin.Forms;
 using TelsaLin.Utils;
 using Xunit;
@@ -8,18 +10,26 @@ namespace TelsaLin.Tests
 {
     public class UpdateFileFormTests
     {
+        /// <summary>
+        /// 准备Update\（含UpdateList.xml和一个子目录中的文件）和EvUpdate.do
+        /// </summary>
+        private static void PrepareUpdate()
+        {
+            Directory.CreateDirectory(StartupFolder.Combine("Update", "sub"));
+            File.WriteAllText(StartupFolder.Combine("Update", "UpdateList.xml"),
+                "<AutoUpdater><Description>notes</Description><Application><Version>2.0</Version>" +
+                "<EntryPoint>notrunning.exe</EntryPoint></Application><Files /></AutoUpdater>");
+            File.WriteAllText(StartupFolder.Combine("Update", "sub", "deep.txt"), "deep bytes");
+            File.WriteAllText(StartupFolder.Combine("EvUpdate.do"), "");
+        }
+
         [Fact]
         public void InstallsUpdateFolderOverProgramFolder()
         {
             try
             {
-                Directory.CreateDirectory(StartupFolder.Combine("Update", "sub"));
-                File.WriteAllText(StartupFolder.Combine("Update", "UpdateList.xml"),
-                    "<AutoUpdater><Description>notes</Description><Application><Version>2.0</Version>" +
-                    "<EntryPoint>notrunning.exe</EntryPoint></Application><Files /></AutoUpdater>");
+                PrepareUpdate();
                 File.WriteAllText(StartupFolder.Combine("Update", "top.txt"), "top bytes");
-                File.WriteAllText(StartupFolder.Combine("Update", "sub", "deep.txt"), "deep bytes");
-                File.WriteAllText(StartupFolder.Combine("EvUpdate.do"), "");
 
                 using (UpdateFileForm form = new UpdateFileForm())
                 {
@@ -36,6 +46,34 @@ namespace TelsaLin.Tests
             finally
             {
                 StartupFolder.Clean("top.txt", "sub");
+            }
+        }
+
+        [Fact]
+        public void KeepsUpdateForNextStartWhenInstallFails()
+        {
+            try
+            {
+                PrepareUpdate();
+                File.WriteAllText(StartupFolder.Combine("sub"), "a file where the update has a folder");
+
+                using (UpdateFileForm form = new UpdateFileForm())
+                using (Timer timer = new Timer() { Interval = 100 })
+                {
+                    // 像用户一样点掉弹出的消息框
+                    timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != form).ToList().ForEach(f => f.Close());
+                    timer.Start();
+                    form.Show();
+                    form.Close();
+                }
+
+                Assert.True(File.Exists(StartupFolder.Combine("EvUpdate.do")));
+                Assert.True(File.Exists(StartupFolder.Combine("Update", "sub", "deep.txt")));
+                Assert.Single(Directory.GetFiles(StartupFolder.Combine("Logs")));
+            }
+            finally
+            {
+                StartupFolder.Clean("sub");
             }
         }
 

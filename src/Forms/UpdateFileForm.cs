@@ -68,11 +68,18 @@ namespace TelsaLin.Forms
                     //如正在运行，直接杀死进程
                     while (!p.HasExited)
                     {
-                        p.Kill();
+                        try
+                        {
+                            p.Kill();
+                        }
+                        catch (Exception) { }
                         System.Threading.Thread.Sleep(3000);
                         if (!p.HasExited)
                         {
                             MessageBox.Show("无法强制关闭" + ConfigHelper.MainAppName + "，请你手工关闭后，再来安装更新");
+                            bFinish = true;
+                            this.Close();
+                            return;
                         }
                     }
                 }
@@ -83,10 +90,23 @@ namespace TelsaLin.Forms
                     return;
                 }
             }
-            //7.copy新文件到相应的文件夹
-            AppUpdater.CopyFile(ConfigHelper.UpdatePath, Application.StartupPath);
-            //8.删除更新目录
-            Directory.Delete(ConfigHelper.UpdatePath, true);
+            try
+            {
+                //7.copy新文件到相应的文件夹
+                AppUpdater.CopyFile(ConfigHelper.UpdatePath, Application.StartupPath);
+                //8.删除更新目录
+                Directory.Delete(ConfigHelper.UpdatePath, true);
+            }
+            catch (Exception ex)
+            {
+                // 保留标识文件，下次启动时重新安装
+                string sHint = string.Format("安装更新出错，下次启动时将重新安装。原因：{0}", ex.Message);
+                MessageBox.Show(sHint);
+                ConfigHelper.WriteToLog(sHint);
+                bFinish = true;
+                this.Close();
+                return;
+            }
             //9.删除标识文件
             if (File.Exists(ConfigHelper.GetUpdateDoPath()))
             {
@@ -138,7 +158,12 @@ namespace TelsaLin.Forms
             {
                 System.Diagnostics.Process.Start(Application.StartupPath + @"\" + ConfigHelper.MainAppName);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                string sHint = string.Format("启动主程序出错，请联系管理员。原因：{0}", ex.Message);
+                MessageBox.Show(sHint);
+                ConfigHelper.WriteToLog(sHint);
+            }
         }
 
         /// <summary>
