@@ -152,8 +152,6 @@ namespace TelsaLin.Forms
 
         private void btnFinish_Click(object sender, EventArgs e)
         {
-            this.DialogResult = DialogResult.OK;
-            this.Close();
             try
             {
                 System.Diagnostics.Process.Start(Application.StartupPath + @"\" + ConfigHelper.MainAppName);
@@ -164,6 +162,8 @@ namespace TelsaLin.Forms
                 MessageBox.Show(sHint);
                 ConfigHelper.WriteToLog(sHint);
             }
+            this.DialogResult = DialogResult.OK;
+            this.Close();
         }
 
         /// <summary>
