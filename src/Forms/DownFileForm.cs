@@ -14,7 +14,7 @@ namespace TelsaLin.Forms
     {
         private string sUpdateUrl = "";
         private List<UpdateFileItem> lstUpdateItems;
-        private VelroDor xmlUpdateFile;
+        private XmlFile xmlUpdateFile;
         private AppUpdater appUpdater;
 
         public DownFileForm()
@@ -40,7 +40,7 @@ namespace TelsaLin.Forms
             // 读取本地配置文件
             try
             {
-                xmlUpdateFile = new VelroDor(sTmpFile);
+                xmlUpdateFile = new XmlFile(sTmpFile);
             }
             catch (Exception ex)
             {

@@ -40,7 +40,7 @@ namespace TelsaLin.Forms
             
             try
             {
-                VelroDor xmlFile = new VelroDor(ConfigHelper.GetSvrUpdateFile());
+                XmlFile xmlFile = new XmlFile(ConfigHelper.GetSvrUpdateFile());
                 this.txtLog.Text = xmlFile.GetNodeText("/AutoUpdater/Description");
                 this.lblHint.Text = string.Format(this.lblHint.Text, xmlFile.GetNodeText("/AutoUpdater/Application/Version"));
                 ConfigHelper.MainAppName = xmlFile.GetNodeText("/AutoUpdater/Application/EntryPoint");

@@ -69,8 +69,8 @@ namespace TelsaLin.Utils
             {
                 return null;
             }
-            VelroDor svrXml = new VelroDor(sSvrXmlFile);
-            VelroDor localXml = new VelroDor(sLocalXmlFile);
+            XmlFile svrXml = new XmlFile(sSvrXmlFile);
+            XmlFile localXml = new XmlFile(sLocalXmlFile);
             XmlNodeList nodeList = svrXml.GetNodeList("AutoUpdater/Files");
             XmlNodeList localNodeList = localXml.GetNodeList("AutoUpdater/Files");
             ArrayList arrayNameList = new ArrayList();

@@ -4,7 +4,7 @@ namespace TelsaLin.Utils
     /// <summary>
     /// XML文档
     /// </summary>
-    public class VelroDor : XmlDocument
+    public class XmlFile : XmlDocument
     {
         private string _xmlFileName;
         /// <summary>
@@ -16,7 +16,7 @@ namespace TelsaLin.Utils
             get { return _xmlFileName; }
         }
 
-        public VelroDor(string sXmlFile)
+        public XmlFile(string sXmlFile)
         {
             XmlFileName = sXmlFile;
             this.Load(sXmlFile);
