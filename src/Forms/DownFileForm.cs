@@ -307,11 +307,11 @@ namespace TelsaLin.Forms
                 {
                     // 取得文件大小
                     WebRequest webRequest = WebRequest.Create(sUpdateUrl);
-                    WebResponse webReponse = webRequest.GetResponse();
-                    lstUpdateItems[i].Size = webReponse.ContentLength;
+                    WebResponse webResponse = webRequest.GetResponse();
+                    lstUpdateItems[i].Size = webResponse.ContentLength;
 
                     //打开网络连接
-                    using (Stream stream = webReponse.GetResponseStream())
+                    using (Stream stream = webResponse.GetResponseStream())
                     {
                         // 读取文件二进制内容
                         using (FileStream fs = new FileStream(sFilePath, FileMode.Create, FileAccess.Write))

@@ -35,7 +35,7 @@ namespace TelsaLin.Forms
             InitializeComponent();
         }
 
-        private void FrmUpdate_Load(object sender, EventArgs e)
+        private void UpdateFileForm_Load(object sender, EventArgs e)
         {
             
             try
@@ -126,7 +126,7 @@ namespace TelsaLin.Forms
         /// <summary>
         /// 处理窗口关闭事件
         /// </summary>
-        private void FrmSetup_FormClosing(object sender, FormClosingEventArgs e)
+        private void UpdateFileForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             //如果正在安装，不允许退出
             if (bFinish == false)
@@ -302,8 +302,8 @@ namespace TelsaLin.Forms
             this.MinimizeBox = false;
             this.Name = "UpdateFileForm";
             this.Text = "速达扩展套件自动升级程序";
-            this.Load += new System.EventHandler(this.FrmUpdate_Load);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FrmSetup_FormClosing);
+            this.Load += new System.EventHandler(this.UpdateFileForm_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.UpdateFileForm_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.txtPicture)).EndInit();
             this.panelFill.ResumeLayout(false);
             this.panelFill.PerformLayout();

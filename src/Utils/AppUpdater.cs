@@ -26,33 +26,33 @@ namespace TelsaLin.Utils
         /// <summary>
         /// 拷贝升级文件到应用程序的目录
         /// </summary>
-        /// <param name="sScrDirName">升级文件临时目录</param>
+        /// <param name="sSrcDirName">升级文件临时目录</param>
         /// <param name="sDestDirName">应用程序的根目录</param>
-        public static void CopyFile(string sScrDirName, string sDestDirName)
+        public static void CopyFile(string sSrcDirName, string sDestDirName)
         {
-            if (sScrDirName.Substring(sScrDirName.Length - 1) != @"\")
+            if (sSrcDirName.Substring(sSrcDirName.Length - 1) != @"\")
             {
-                sScrDirName = sScrDirName + @"\";
+                sSrcDirName = sSrcDirName + @"\";
             }
             if (sDestDirName.Substring(sDestDirName.Length - 1) != @"\")
             {
                 sDestDirName = sDestDirName + @"\";
             }
-            if (Directory.Exists(sScrDirName) == true)
+            if (Directory.Exists(sSrcDirName) == true)
             {
                 if (Directory.Exists(sDestDirName) == false)
                 {
                     Directory.CreateDirectory(sDestDirName);
                 }
 
-                foreach (string sScrPath in Directory.GetFiles(sScrDirName))
+                foreach (string sSrcPath in Directory.GetFiles(sSrcDirName))
                 {
-                    File.Copy(sScrPath, sDestDirName + Path.GetFileName(sScrPath), true);
+                    File.Copy(sSrcPath, sDestDirName + Path.GetFileName(sSrcPath), true);
                 }
 
-                foreach (string scrDirPath in Directory.GetDirectories(sScrDirName))
+                foreach (string srcDirPath in Directory.GetDirectories(sSrcDirName))
                 {
-                    CopyFile(scrDirPath, sDestDirName + scrDirPath.Substring(scrDirPath.LastIndexOf(@"\") + 1));
+                    CopyFile(srcDirPath, sDestDirName + srcDirPath.Substring(srcDirPath.LastIndexOf(@"\") + 1));
                 }
             }
         }

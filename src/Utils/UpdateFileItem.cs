@@ -14,7 +14,7 @@ namespace TelsaLin.Utils
         /// <summary>
         /// 下载的进度（用于列表显示）
         /// </summary>
-        private int iPorgress = 0;
+        private int iProgress = 0;
         /// <summary>
         /// 要下载的文件大小（用于列表显示）
         /// </summary>
@@ -42,8 +42,8 @@ namespace TelsaLin.Utils
         /// </summary>
         public int Progress
         {
-            set { iPorgress = value; }
-            get { return iPorgress; }
+            set { iProgress = value; }
+            get { return iProgress; }
         }
 
         /// <summary>
