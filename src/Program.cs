@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.IO;
 using TelsaLin.Forms;
+using TelsaLin.Utils;
 namespace TelsaLin
 {
     static class Program
@@ -14,7 +15,7 @@ namespace TelsaLin
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            if (File.Exists(Application.StartupPath + "\\EvUpdate.do"))
+            if (File.Exists(ConfigHelper.GetUpdateDoPath()))
             {
                 Application.Run(new UpdateFileForm());
             }

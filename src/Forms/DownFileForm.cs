@@ -214,7 +214,7 @@ namespace TelsaLin.Forms
             bool bRet = true;
             using (FileStream fs = new FileStream(sFilePath, System.IO.FileMode.Append, FileAccess.Write))
             {
-                long startPosition = (long)fs.Length;      // 取得当前已经下载的长度
+                long startPosition = fs.Length;      // 取得当前已经下载的长度
 
                 try
                 {
@@ -447,7 +447,7 @@ namespace TelsaLin.Forms
                 niApp.Text = lblState.Text;
                 niApp.ShowBalloonTip(60000, "CalsaTra升级程序", "文件下载完毕，点击“安装”按钮开始安装", ToolTipIcon.Info);
                 btnFinish.Enabled = true;
-                File.Create(Application.StartupPath + @"\EvUpdate.do").Close();
+                File.Create(ConfigHelper.GetUpdateDoPath()).Close();
             }
         }
         #endregion

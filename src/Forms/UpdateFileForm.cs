@@ -59,7 +59,7 @@ namespace TelsaLin.Forms
                 this.Close();
                 return;
             }
-            //6.检测应用程序是否正在运行，如果是，询问是否强制关闭
+            //检测应用程序是否正在运行，如果是，询问是否强制关闭
             Process p = ConfigHelper.IsMainAppRun();
             if (p != null)
             {
@@ -92,9 +92,9 @@ namespace TelsaLin.Forms
             }
             try
             {
-                //7.copy新文件到相应的文件夹
+                //copy新文件到相应的文件夹
                 AppUpdater.CopyFile(ConfigHelper.UpdatePath, Application.StartupPath);
-                //8.删除更新目录
+                //删除更新目录
                 Directory.Delete(ConfigHelper.UpdatePath, true);
             }
             catch (Exception ex)
@@ -107,7 +107,7 @@ namespace TelsaLin.Forms
                 this.Close();
                 return;
             }
-            //9.删除标识文件
+            //删除标识文件
             if (File.Exists(ConfigHelper.GetUpdateDoPath()))
             {
                 File.Delete(ConfigHelper.GetUpdateDoPath());

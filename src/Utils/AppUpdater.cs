@@ -76,7 +76,6 @@ namespace TelsaLin.Utils
             ArrayList arrayNameList = new ArrayList();
 
             int i = 0;
-            i = 0;
             while (i < localNodeList.Count)
             {
                 string sName = localNodeList.Item(i).Attributes["Name"].Value.Trim();
